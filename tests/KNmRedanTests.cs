@@ -68,13 +68,12 @@ namespace KNmRedanBD.Tests
         [Fact]
         public void ProgramLogin_DevuelveElCodigoLosDatosYElError()
         {
-            KNmRedan redan = new KNmRedan();
-            redan.Set_Appserver("localhost", servidor.Puerto.ToString());
+            KNmRedan redan = Conectar();
             object datos;
             string error;
-            Assert.Equal(0, redan.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
-            Assert.Equal("ana", ((object[])datos)[0]);
-            Assert.Equal(1, redan.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
+            Assert.Equal(0, redan.ProgramLogin(new object[] { "luis", "clave" }, out datos, out error));
+            Assert.Equal("luis", ((object[])datos)[0]);
+            Assert.Equal(1, redan.ProgramLogin(new object[] { "luis", "" }, out datos, out error));
             Assert.Equal("Usuario o clave no válidos", error);
         }
 
