@@ -13,13 +13,14 @@ namespace KNmRedanBD.Tests
     /// </summary>
     public class Servidor : IDisposable
     {
+        private static readonly string[] Proveedores = { "Clientes", "Pedidos" };
         public readonly int Puerto;
         private ServiceHost host;
 
         public Servidor()
         {
             Puerto = PuertoLibre();
-            host = ServicioKNmRedan.Abrir(Puerto, new[] { "Clientes", "Pedidos" });
+            host = ServicioKNmRedan.Abrir(Puerto, Proveedores);
         }
 
         public static int PuertoLibre()
@@ -37,7 +38,7 @@ namespace KNmRedanBD.Tests
         public void Reiniciar()
         {
             host.Abort();
-            host = ServicioKNmRedan.Abrir(Puerto, new[] { "Clientes", "Pedidos" });
+            host = ServicioKNmRedan.Abrir(Puerto, Proveedores);
         }
 
         public void Dispose()

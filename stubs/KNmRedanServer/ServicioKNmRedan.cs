@@ -40,11 +40,19 @@ namespace KNmRedanServer
         {
             if (valor == null)
                 return "null";
-            if (valor is Array && !(valor is byte[]))
-                return "[" + string.Join(",", ((Array)valor).Cast<object>().Select(Texto)) + "]";
             if (valor is byte[])
                 return BitConverter.ToString((byte[])valor);
+            if (valor is Array)
+                return "[" + string.Join(",", ((Array)valor).Cast<object>().Select(Texto)) + "]";
             return Convert.ToString(valor);
+        }
+
+        /// <summary>
+        /// The item at indice as text, or "" when the array is missing or shorter.
+        /// </summary>
+        private static string Elemento(object[] datos, int indice)
+        {
+            return datos != null && datos.Length > indice ? Convert.ToString(datos[indice]) : "";
         }
 
         private static void Registrar(string operacion, params object[] entradas)
@@ -68,9 +76,8 @@ namespace KNmRedanServer
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Registrar("ProgramLogin", pDataIN);
-            string clave = pDataIN != null && pDataIN.Length > 1 ? Convert.ToString(pDataIN[1]) : "";
-            string nombre = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
-            if (nombre == "" || clave == "")
+            string nombre = Elemento(pDataIN, 0);
+            if (nombre == "" || Elemento(pDataIN, 1) == "")
             {
                 pDataOUT = new object[0];
                 pStError = "Usuario o clave no válidos";
@@ -129,7 +136,7 @@ namespace KNmRedanServer
         {
             Registrar("EjecutarSQL", pDataIN);
             ExigirSesion();
-            string sql = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
+            string sql = Elemento(pDataIN, 0);
             if (sql == "")
             {
                 pDataOUT = new object[0];
