@@ -649,7 +649,8 @@ namespace KNmRedanBD
 
         /// <summary>
         /// Saves the endpoint settings for InicializaServer, then replaces the current proxy with
-        /// the wrapper's Channel. The previous channel is not closed here.
+        /// the wrapper's Channel. The previous channel is aborted once the new one is built, since
+        /// after a lost connection it may have faulted and Close would throw.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
@@ -657,6 +658,8 @@ namespace KNmRedanBD
             g_valueB = valueB;
             ServiceWrapper<IKNmRedanWCF> com_fac;
             com_fac = new ServiceWrapper<IKNmRedanWCF>(valueA, valueB);
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = com_fac.Channel;
         }
 

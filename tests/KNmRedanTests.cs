@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmRedanServer;
@@ -217,11 +218,13 @@ namespace KNmRedanBD.Tests
         public void ConexionPerdida_ReconectaYRepiteElLogin()
         {
             KNmRedan redan = Conectar();
+            ICommunicationObject anterior = (ICommunicationObject)typeof(KNmRedan).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(redan);
             int logins = ServicioKNmRedan.LoginsAceptados;
             servidor.Reiniciar();
             object datos;
             string error;
             Assert.Equal(0, redan.EjecutarSQL(new object[] { "SELECT 1" }, out datos, out error));
+            Assert.Equal(CommunicationState.Closed, anterior.State);
             Assert.Equal("ana", ((object[])datos)[1]);
             Assert.Equal(logins + 1, ServicioKNmRedan.LoginsAceptados);
 
