@@ -38,8 +38,8 @@ namespace KNmRedanBD
         /// Endpoint settings from the last Set_Appserver call, kept so the channel can be rebuilt
         /// without the caller.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
         public KNmRedan()
         {
         }
@@ -55,7 +55,7 @@ namespace KNmRedanBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -652,12 +652,12 @@ namespace KNmRedanBD
         /// the wrapper's Channel. The previous channel is aborted once the new one is built, since
         /// after a lost connection it may have faulted and Close would throw.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
             ServiceWrapper<IKNmRedanWCF> com_fac;
-            com_fac = new ServiceWrapper<IKNmRedanWCF>(valueA, valueB);
+            com_fac = new ServiceWrapper<IKNmRedanWCF>(pStServidor, pStPuerto);
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = com_fac.Channel;
