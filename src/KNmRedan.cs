@@ -521,11 +521,7 @@ namespace KNmRedanBD
             {
                 object[] pDataIN_Local = (object[])pDataIN;
 
-                int retorno;
-
-                retorno = com.GenerarRMT(pDataIN_Local);
-
-                return retorno;
+                return com.GenerarRMT(pDataIN_Local);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -592,14 +588,6 @@ namespace KNmRedanBD
             int retorno;
             object[] pDataOUT_Local;
 
-            object[] pDataIN_Local2;
-            int retorno2;
-            object[] pDataOUT_Local2;
-
-            object[] pDataIN_Local3;
-            int retorno3;
-            object[] pDataOUT_Local3;
-
             try
             {
                 pDataIN_Local = (object[])pDataIN;
@@ -617,23 +605,23 @@ namespace KNmRedanBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                pDataIN_Local2 = (object[])pDataIN;
+                pDataIN_Local = (object[])pDataIN;
 
-                retorno2 = com.EjecutarSQL(pDataIN_Local2, out pDataOUT_Local2, out pStError);
-                pDataOUT = pDataOUT_Local2;
+                retorno = com.EjecutarSQL(pDataIN_Local, out pDataOUT_Local, out pStError);
+                pDataOUT = pDataOUT_Local;
 
-                return retorno2;
+                return retorno;
 
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                pDataIN_Local3 = (object[])pDataIN;
+                pDataIN_Local = (object[])pDataIN;
 
-                retorno3 = com.EjecutarSQL(pDataIN_Local3, out pDataOUT_Local3, out pStError);
-                pDataOUT = pDataOUT_Local3;
+                retorno = com.EjecutarSQL(pDataIN_Local, out pDataOUT_Local, out pStError);
+                pDataOUT = pDataOUT_Local;
 
-                return retorno3;
+                return retorno;
             }
             catch (Exception ex)
             {
