@@ -144,7 +144,7 @@ namespace KNmRedanBD
             if (Params is DBNull)
                 Params = "";
             object[] ParamsLocal;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 ParamsLocal = (object[])Params;
             else
             {
