@@ -633,7 +633,7 @@ namespace KNmRedanBD
         #endregion
         #endregion
 
-        #region ChannelFatored
+        #region ChannelFactory
 
         /// <summary>
         /// Saves the endpoint settings for InicializaServer, then replaces the current proxy with
